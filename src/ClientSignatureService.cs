@@ -76,13 +76,13 @@ namespace TorlaBex
         {
             // 初始化返回值为 true
             bool bRet = true;
-            byte[] rgbSignature = Convert.FromBase64String(str_SignedData);
-            // 创建 ASCIIEncoding 对象
-            ASCIIEncoding objEncoding = new ASCIIEncoding();
-            // 根据字符串返回字节数组
-            byte[] Alice_DataToVerify = objEncoding.GetBytes(str_DataToVerify);
             try
             {
+                byte[] rgbSignature = Convert.FromBase64String(str_SignedData);
+                // 创建 ASCIIEncoding 对象
+                ASCIIEncoding objEncoding = new ASCIIEncoding();
+                // 根据字符串返回字节数组
+                byte[] Alice_DataToVerify = objEncoding.GetBytes(str_DataToVerify);
                 if (str_DataToVerify == "" || str_DataToVerify == null || str_SignedData == "" || str_SignedData == null)
                 {
                     bRet = false;
