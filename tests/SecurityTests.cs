@@ -3,7 +3,6 @@ using System.IO;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
-using TorlaBex;
 using Xunit;
 
 namespace TorlaBex.Tests
