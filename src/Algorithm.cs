@@ -47,6 +47,7 @@ namespace TorlaBex
             }
             catch (Exception)
             {
+                throw;
             }
             finally
             {
@@ -78,6 +79,7 @@ namespace TorlaBex
             }
             catch (Exception)
             {
+                throw;
             }
             #endregion
             return desConten;
@@ -91,15 +93,15 @@ namespace TorlaBex
             string strValue = string.Empty;
             try
             {
-                xmlpath = @"C:\Documents and Settings\Administrator\桌面\paysite\www.paysite.example\Config\B2CMerchant.xml";
+                xmlpath = string.IsNullOrEmpty(xmlpath) ? @"C:\Documents and Settings\Administrator\桌面\paysite\www.paysite.example\Config\B2CMerchant.xml" : xmlpath;
                 DataSet ds = new DataSet();
                 ds.ReadXml(xmlpath);
                 strValue = ds.Tables[0].Rows[0][elementName].ToString();
 
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                strValue = ex.Message;
+                strValue = string.Empty;
             }
             return strValue;
         }

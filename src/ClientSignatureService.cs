@@ -46,15 +46,15 @@ namespace TorlaBex
 
                     string privateKey = myCert.PrivateKey.ToXmlString(true);
                     string publicKey = myCert.PublicKey.Key.ToXmlString(false);
-                    strRet = Algorithm.RSAEncrypt(publicKey, strSign);
                     RSACryptoServiceProvider RSA = new RSACryptoServiceProvider();
-                    strRet = Algorithm.RSADecrypt(privateKey, strRet);
+                    RSA.FromXmlString(privateKey);
+                    strRet = Convert.ToBase64String(RSA.SignData(new ASCIIEncoding().GetBytes(strSign), new SHA1CryptoServiceProvider()));
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                strRet = ex.Message;
                 //签名失败
+                throw;
             }
             #endregion
             return strRet;

@@ -36,8 +36,9 @@ namespace TorlaBex.Tests
             RSACryptoServiceProvider rsa = new RSACryptoServiceProvider();
             string cipher = Algorithm.RSAEncrypt(rsa.ToXmlString(false), "订单=1001");
             Assert.Equal("订单=1001", Algorithm.RSADecrypt(rsa.ToXmlString(true), cipher));
-            Assert.Equal("", Algorithm.RSADecrypt(new RSACryptoServiceProvider().ToXmlString(true), cipher));
-            Assert.Equal("", Algorithm.RSAEncrypt("not xml", "订单=1001"));
+            Assert.Throws<FormatException>(() => Algorithm.RSADecrypt(rsa.ToXmlString(true), "not base64!"));
+            Assert.ThrowsAny<Exception>(() => Algorithm.RSAEncrypt("not xml", "订单=1001"));
+            Assert.ThrowsAny<CryptographicException>(() => Algorithm.RSAEncrypt(rsa.ToXmlString(false), new string('x', 100)));
         }
 
         [Fact]
@@ -87,14 +88,32 @@ namespace TorlaBex.Tests
         {
             Assert.Equal("merchant.pfx", Algorithm.GetXmlElementValue("", "MerchantCertFile"));
             Assert.Equal(Password, Algorithm.GetXmlElementValue("", "MerchantCertPassword"));
-            Assert.Contains("Nope", Algorithm.GetXmlElementValue("", "Nope"));
+            Assert.Equal("", Algorithm.GetXmlElementValue("", "Nope"));
+            File.WriteAllText("other.xml", "<B2CMerchant><MerchantCertFile>other.pfx</MerchantCertFile></B2CMerchant>");
+            Assert.Equal("other.pfx", Algorithm.GetXmlElementValue("other.xml", "MerchantCertFile"));
+            Assert.Equal("", Algorithm.GetXmlElementValue("missing.xml", "MerchantCertFile"));
         }
 
         [Fact]
         public void RsaSignWithMerchantCertificate()
         {
-            Assert.Equal("order=1001&备注=测试", ClientSignatureService.genSignByRSA("order=1001&备注=测试"));
+            string data = "merchant=88&order=1001";
+            string signature = ClientSignatureService.genSignByRSA(data);
+            X509Certificate2 cert = Algorithm.GetCertificateFromPfxFile("merchant.pfx", Password);
+            string publicKey = Convert.ToBase64String(((RSACryptoServiceProvider)cert.PublicKey.Key).ExportCspBlob(false));
+            Assert.True(ClientSignatureService.VerifySignedHash(data, signature, publicKey));
+            Assert.False(ClientSignatureService.VerifySignedHash(data + "0", signature, publicKey));
             Assert.Equal("参数错误", ClientSignatureService.genSignByRSA(""));
+
+            File.Move("merchant.pfx", "merchant.pfx.away");
+            try
+            {
+                Assert.ThrowsAny<Exception>(() => ClientSignatureService.genSignByRSA(data));
+            }
+            finally
+            {
+                File.Move("merchant.pfx.away", "merchant.pfx");
+            }
         }
     }
 }
