@@ -45,7 +45,6 @@ namespace TorlaBex
                 {
 
                     string privateKey = myCert.PrivateKey.ToXmlString(true);
-                    string publicKey = myCert.PublicKey.Key.ToXmlString(false);
                     RSACryptoServiceProvider RSA = new RSACryptoServiceProvider();
                     RSA.FromXmlString(privateKey);
                     strRet = Convert.ToBase64String(RSA.SignData(new ASCIIEncoding().GetBytes(strSign), new SHA1CryptoServiceProvider()));
