@@ -106,9 +106,7 @@ namespace TorlaBex
         }
         public static string genSignByMD5(string strSign)
         {
-            string strRet = "";
-            strRet = Algorithm.EncryptStringMD5(strSign).ToLower();
-            return strRet;
+            return Algorithm.EncryptStringMD5(strSign).ToLower();
         }
         public static bool verifySignatureByMD5(string signMsg, string strSign)
         {
@@ -119,8 +117,7 @@ namespace TorlaBex
             }
             else
             {
-                string enSignMsg = "";
-                enSignMsg = Algorithm.EncryptStringMD5(strSign);
+                string enSignMsg = Algorithm.EncryptStringMD5(strSign);
                 if (enSignMsg.ToUpper() == signMsg.ToUpper())
                 {
                     bRet = true;
