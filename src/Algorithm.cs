@@ -27,10 +27,10 @@ namespace TorlaBex
         /// <summary>
         /// RSA加密
         /// </summary>
-        /// <param name="XMLprivatekey">用于加密的密钥XML字符串</param>
+        /// <param name="XMLpublickey">用于加密的密钥XML字符串</param>
         /// <param name="content">待加密的内容</param>
         /// <returns>加密后的内容</returns>
-        public static string RSAEncrypt(string XMLprivatekey, string content)
+        public static string RSAEncrypt(string XMLpublickey, string content)
         {
             string enConten = "";
             #region 原系统加密
@@ -38,7 +38,7 @@ namespace TorlaBex
             RSACryptoServiceProvider RSA = new RSACryptoServiceProvider();
             try
             {
-                RSA.FromXmlString(XMLprivatekey);
+                RSA.FromXmlString(XMLpublickey);
                 byte[] cipherbytesn;
                 UnicodeEncoding byteConverter = new UnicodeEncoding();
                 byte[] dataToEncrypt = byteConverter.GetBytes(content);
@@ -60,10 +60,10 @@ namespace TorlaBex
         /// <summary>
         /// RSA解密
         /// </summary>
-        /// <param name="XMLpublickey">含私钥的密钥XML字符串</param>
+        /// <param name="XMLprivatekey">含私钥的密钥XML字符串</param>
         /// <param name="content">待解密的内容</param>
         /// <returns>解密后的内容</returns>
-        public static string RSADecrypt(string XMLpublickey, string content)
+        public static string RSADecrypt(string XMLprivatekey, string content)
         {
 
             string desConten = "";
@@ -72,7 +72,7 @@ namespace TorlaBex
             try
             {
                 RSACryptoServiceProvider provider = new RSACryptoServiceProvider();
-                provider.FromXmlString(XMLpublickey);
+                provider.FromXmlString(XMLprivatekey);
                 byte[] cipherbytesn = Convert.FromBase64String(content);
                 byte[] getbytesn = provider.Decrypt(cipherbytesn, false);
                 desConten = new UnicodeEncoding().GetString(getbytesn);
